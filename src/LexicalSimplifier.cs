@@ -7,8 +7,6 @@ using EmbeSimp.Core.SemanticalAnalysis;
 using TakeLabCore.NLP.Annotators;
 using TakeLabCore.NLP.Annotators.English;
 using TakeLabCore.NLP.Lexics;
-using TakeLabCore.NLP.Importers;
-using TakeLabCore.NLP.Ontologies;
 using TakeLabCore.NLP.Semantics.VectorSpace;
 using TakeLabCore.ML.Features;
 using EmbeSimp.Core.DataContainers;
@@ -121,7 +119,7 @@ namespace EmbeSimp.Core.Simp
             {
                 if (!noSubstitutionWords.Contains(sc.Item1.Text.ToLower()))
                 {
-                    if (word == null || sc.Item1.Text.ToLower() == word)
+                    if (word == null || sc.Item1.Text.ToLower() == word.ToLower())
                     {
                         var scores = new Dictionary<string, Dictionary<string, double>>();
                         var targetToken = sc.Item1;
