@@ -114,6 +114,7 @@ namespace EmbeSimp.Core.Simp
             var morph = new EngMorphology();
             var substitutions = new List<Tuple<TokenAnnotation, string>>();
             var metrics = new List<string> { "sim", "ic-diff", "context-sim", "lm-bigram-pre", "lm-bigram-post", "lm-trigram-pre", "lm-trigram-post" };
+            this.LastSubstitutionCandidates = new List<Tuple<TokenAnnotation, List<string>>>();
 
             substCandidates.ForEach(sc =>
             {
@@ -231,7 +232,6 @@ namespace EmbeSimp.Core.Simp
                                 }
                             });
                         }
-                        this.LastSubstitutionCandidates = new List<Tuple<TokenAnnotation, List<string>>>();
                         this.LastSubstitutionCandidates.Add(new Tuple<TokenAnnotation, List<string>>(targetToken, scores.Select(x => x.Key).ToList()));
                     
                         if (scores.Count > 0)
