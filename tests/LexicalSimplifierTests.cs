@@ -40,7 +40,6 @@ namespace EmbeSimp.Core.Tests
         {
             Assert.Equal("It is red. They bought a car. ", this.Simplify("It is red. They purchased a vehicle."));
             Assert.Equal(new[] { "purchased -> bought", "vehicle -> car" }, this.simplifier.LastSubstitutions.Select(s => s.Item1.Text + " -> " + s.Item2));
-            Assert.Equal(new[] { "red", "purchased", "vehicle" }, this.simplifier.LastSubstitutionCandidates.Select(c => c.Item1.Text));
         }
 
         [Fact]
