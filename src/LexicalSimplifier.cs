@@ -247,8 +247,8 @@ namespace EmbeSimp.Core.Simp
                             List<string> keys = scores.Select(x => x.Key).ToList();
                             // The mean rank over all metrics. Ranks 1, 2, 1, 3, 1, 2, 1 give 11/7
                             // ≈ 1.57; the lowest mean wins.
-                            var dd = keys.ToDictionary(x => x, x => allRanks.Select(r => r[x]).Average());
-                            var ordered = dd.OrderBy(r => r.Value).ToList();
+                            var meanRanks = keys.ToDictionary(x => x, x => allRanks.Select(r => r[x]).Average());
+                            var ordered = meanRanks.OrderBy(r => r.Value).ToList();
                             var topScore = ordered[0].Value;
                             var equal = new List<string>();
                             ordered.ForEach(r => { if (r.Value == topScore) equal.Add(r.Key); });
@@ -294,12 +294,12 @@ namespace EmbeSimp.Core.Simp
                     var candidateParts = candidateText.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                     string selected = string.Empty;
                     double maxIC = Double.MinValue;
-                    candidateParts.ForEach(sc =>
+                    candidateParts.ForEach(part =>
                     {
-                        double ic = this.InformationContent.GetRelativeInformationContent(sc.Trim().ToLower());
+                        double ic = this.InformationContent.GetRelativeInformationContent(part.Trim().ToLower());
                         if (ic > maxIC)
                         {
-                            selected = sc.Trim();
+                            selected = part.Trim();
                             maxIC = ic;
                         }
                     });
@@ -319,7 +319,7 @@ namespace EmbeSimp.Core.Simp
                 double ic = !string.IsNullOrEmpty(candidateText) ? this.InformationContent.GetRelativeInformationContent(candidateText.ToLower()) : 1;
                 double icFinal = ic == 1 ? candidateIC : ic;
                 var candidateContextExpectedSimilarities = targetContextTokens.Select(x => this.VectorSpace.Similarity(x.Lemma.ToLower(), candidateText.ToLower())).Where(x => x >= -1).ToList();
-                double targetCandidateSimilarity = candidateContextExpectedSimilarities.Count > 0 ? candidateContextExpectedSimilarities.Average() : 0;
+                double candidateContextSimilarity = candidateContextExpectedSimilarities.Count > 0 ? candidateContextExpectedSimilarities.Average() : 0;
                 scores.Add(candidate, new Dictionary<string, double>());
 
                 double targetCandidateSim = this.VectorSpace.Similarity(targetToken.Text.ToLower().Trim(), candidateText.ToLower().Trim());
@@ -327,7 +327,7 @@ namespace EmbeSimp.Core.Simp
                 if (targetCandidateSim < 1)
                     scores[candidate].Add("sim", targetCandidateSim);
                 scores[candidate].Add("ic-diff", icFinal);
-                scores[candidate].Add("context-sim", targetCandidateSimilarity);
+                scores[candidate].Add("context-sim", candidateContextSimilarity);
                 scores[candidate].Add("length", candidateText.Length);
 
                 int currTokenIndex = document.AllTokens.IndexOf(targetToken);
@@ -371,8 +371,8 @@ namespace EmbeSimp.Core.Simp
             });
             List<string> keys = scores.Select(x => x.Key).ToList();
             // The average covers only the metrics that ranked this candidate.
-            var dd = keys.ToDictionary(x => x, x => allRanks.Where(y => y.ContainsKey(x)).Select(r => r[x]).Average());
-            var ordered = dd.OrderBy(r => r.Value).Select(x => x.Key).ToList();
+            var meanRanks = keys.ToDictionary(x => x, x => allRanks.Where(y => y.ContainsKey(x)).Select(r => r[x]).Average());
+            var ordered = meanRanks.OrderBy(r => r.Value).Select(x => x.Key).ToList();
             return ordered;
         }
 
