@@ -53,7 +53,8 @@ namespace EmbeSimp.Core.Simp
 
         /// <summary>
         /// Builds a one-sentence document from the task. OrderGivenSubstitutionCandidates relies on
-        /// this, because it applies sentence-relative offsets to the whole document text.
+        /// this, because it measures the context window from the target's index in its sentence
+        /// over the tokens of the whole document.
         /// </summary>
         public List<string> RankSimplificationCandidates(RankingTask rankingTask, int contextSize)
         {
@@ -269,15 +270,12 @@ namespace EmbeSimp.Core.Simp
         /// </summary>
         public List<string> OrderGivenSubstitutionCandidates(Document document, List<string> substitutionCandidates, string target, int contextSize)
         {
-            var morph = new EngMorphology();
             var metrics = new List<string> { "context-sim", "ic-diff" };
             var scores = new Dictionary<string, Dictionary<string, double>>();
 
             // Takes the last token whose text exactly matches the target, case-sensitively. Throws
             // if there is none.
             var targetToken = document.AllTokens.Where(t => t.Text == target).Last();
-            string preceedingSentencePart = document.Text.Substring(0, targetToken.StartPositionSentence);
-            string followingSentencePart = document.Text.Substring(targetToken.StartPositionSentence + targetToken.Text.Length);
             double targetLemmaIC = this.InformationContent.GetRelativeInformationContent(targetToken.Lemma.ToLower());
             double targetWordIC = this.InformationContent.GetRelativeInformationContent(targetToken.Text.ToLower());
             // The same context window as in GetSubstitutions, here over all tokens of the
@@ -311,9 +309,8 @@ namespace EmbeSimp.Core.Simp
                 {
                     var candidatePOS = new EngPOSTagger().Annotate(candidateText.Trim()).ToList();
                     var candidatePOSFiltered = candidatePOS.Where(x => ((TokenAnnotation)x).IsContent()).ToList();
-                    var readyCandidate = candidatePOSFiltered.Count > 0 ? ((TokenAnnotation)candidatePOSFiltered.Last()).Text.Trim() : 
+                    candidateText = candidatePOSFiltered.Count > 0 ? ((TokenAnnotation)candidatePOSFiltered.Last()).Text.Trim() : 
                         ((TokenAnnotation)candidatePOS.First()).Text.Trim();
-                    candidateText = readyCandidate;
                 }
                 double candidateIC = this.InformationContent.GetRelativeInformationContent(candidateText.ToLower());
                 double ic = !string.IsNullOrEmpty(candidateText) ? this.InformationContent.GetRelativeInformationContent(candidateText.ToLower()) : 1;
